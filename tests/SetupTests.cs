@@ -23,10 +23,9 @@ namespace Setup.Tests
         {
             using (Kit Kit = new Kit())
             {
-                var Setup = Kit.Start("/GUI");
+                Kit.Start("/GUI");
                 Kit.WaitFor("7.2.1234");
-                Kit.Click("Close", 10, 10);
-                Assert.True(Setup.WaitForExit(20000));
+                Kit.WaitFor("V1.0.0.0");
             }
         }
 
