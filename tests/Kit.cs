@@ -39,8 +39,9 @@ namespace Setup.Tests
             Info.EnvironmentVariables["MONO_REGISTRY_PATH"] = Path.Combine(Root, "registry");
             Info.EnvironmentVariables["MONO_EVENTLOG_TYPE"] = "local:" + Path.Combine(Root, "eventlog");
             Info.EnvironmentVariables["PATH"] = Path.Combine(Root, "msiexec") + ":" + Environment.GetEnvironmentVariable("PATH");
-            Started.Add(Process.Start(Info));
-            return Started[Started.Count - 1];
+            Process Setup = Process.Start(Info);
+            Started.Add(Setup);
+            return Setup;
         }
 
         /// <summary>Runs Setup.exe to its end, answering each message box with its default button.</summary>
@@ -61,9 +62,14 @@ namespace Setup.Tests
             return true;
         }
 
+        static string Find(string Name)
+        {
+            return Xdotool("search --onlyvisible --name \"^" + Name + "$\"");
+        }
+
         public static bool Visible(string Name)
         {
-            return Xdotool("search --onlyvisible --name \"^" + Name + "$\"").Length > 0;
+            return Find(Name).Length > 0;
         }
 
         public static void WaitFor(string Name)
@@ -75,7 +81,7 @@ namespace Setup.Tests
         public static void Click(string Name, int X, int Y)
         {
             WaitFor(Name);
-            string Id = Xdotool("search --onlyvisible --name \"^" + Name + "$\"").Split('\n')[0];
+            string Id = Find(Name).Split('\n')[0];
             Xdotool("mousemove --window " + Id + " " + X + " " + Y + " click 1");
         }
 
