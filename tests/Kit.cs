@@ -33,15 +33,26 @@ namespace Setup.Tests
 
         public Process Start(params string[] Args)
         {
+            return Mono(Path.Combine(Root, "bin", "Setup.exe"), Args);
+        }
+
+        /// <summary>Installs a package with the kit's MsiExec.exe, as if it had been installed before.</summary>
+        public void Install(string Package)
+        {
+            Mono(Path.Combine(Root, "msiexec", "MsiExec.exe"), "/i", Package).WaitForExit();
+        }
+
+        Process Mono(string Program, params string[] Args)
+        {
             ProcessStartInfo Info = new ProcessStartInfo("mono",
-                string.Join(" ", new[] { Path.Combine(Root, "bin", "Setup.exe") }.Concat(Args).Select(a => "\"" + a + "\"")));
+                string.Join(" ", new[] { Program }.Concat(Args).Select(a => "\"" + a + "\"")));
             Info.UseShellExecute = false;
             Info.EnvironmentVariables["MONO_REGISTRY_PATH"] = Path.Combine(Root, "registry");
             Info.EnvironmentVariables["MONO_EVENTLOG_TYPE"] = "local:" + Path.Combine(Root, "eventlog");
             Info.EnvironmentVariables["PATH"] = Path.Combine(Root, "msiexec") + ":" + Environment.GetEnvironmentVariable("PATH");
-            Process Setup = Process.Start(Info);
-            Started.Add(Setup);
-            return Setup;
+            Process Child = Process.Start(Info);
+            Started.Add(Child);
+            return Child;
         }
 
         /// <summary>Runs Setup.exe to its end, answering each message box with its default button.</summary>

@@ -168,12 +168,20 @@ namespace Setup.Tests
         }
 
         [Fact]
-        public void InstallAll_LeavesOutWhatTheDiskImageExcludes()
+        public void InstallAll_LeavesOutWhatTheDiskImageExcludesOrANewerKitSupersedes()
         {
             using (Kit Kit = new Kit("6.1.100"))
             {
                 Kit.Run("/INSTALLALL");
                 Assert.Equal(new[] { Patch1 }, Kit.Kits());
+            }
+            using (Kit Kit = new Kit())
+            {
+                string Newer = Path.Combine(Kit.Root, "newer.msi");
+                File.WriteAllText(Newer, "ProductCode={C3}\nProductName=AMPatch003 - test\nProductVersion=1.0.1.0\n");
+                Kit.Install(Newer);
+                Kit.Run("/INSTALLALL");
+                Assert.Equal(new[] { "AMPatch003 - test" }, Kit.Kits());
             }
         }
 
